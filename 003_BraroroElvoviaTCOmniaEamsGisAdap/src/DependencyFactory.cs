@@ -8,6 +8,8 @@ using Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic;
 using Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Tasks;
 using Braroro.Elvovia.TC.Libs.DataModels.Adapters.ServiceRequest.Mapping;
 using Braroro.Elvovia.TC.Libs.Abstractions.Mapping;
+using Braroro.Elvovia.TC.Omnia.EamsGisAdapter.DataModels.ComparerModel;
+using Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest;
 
 namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
 {
@@ -30,6 +32,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
             RegisterTypeAsSingleton<IRestClientConfiguration, RestClientConfiguration>();
             RegisterTypeAsSingleton<IBusinessLogic, BusinessLogic>();
             RegisterTypeAsSingleton<IServiceRequestCache, ServiceRequestCache>();
+            RegisterTypeAsSingleton<EAMSComparersFactory, EAMSComparersFactory>();
+            RegisterTypeAsSingleton<IAdapterClient, AdapterClient>();
 
             // Registered under the mapper's full type name, so this registration is looked up by
             // that name.

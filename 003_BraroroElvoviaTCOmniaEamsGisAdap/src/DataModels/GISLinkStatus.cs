@@ -11,6 +11,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.DataModels
         MultiMatch,
         Linked,
         Mismatch,
-        Lost
+        Lost,
+        Unknown
     }
 }

@@ -31,7 +31,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
         private readonly IJsonSerializer jsonSerializer;
         private readonly IMessageBroker messageBroker;
         private readonly IEamsGisAdapterConfiguration config;
-        private readonly IComparer<Feature> _comparer;
+        private readonly ObjectsComparer.IComparer<Feature> _comparer;
         private EAMSComparersFactory _factory;
         private readonly IEAMSAgent EAMSAgent;
         private readonly IOAuth oGIS;

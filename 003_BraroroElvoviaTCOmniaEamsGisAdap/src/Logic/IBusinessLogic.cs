@@ -6,13 +6,10 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Text.Json;
 using Braroro.Elvovia.TC.Libs.DataModels;
-using Braroro.Elvovia.TC.Libs.DataModels.Adapters.GIS;
 using Braroro.Elvovia.TC.Omnia.EamsGisAdapter.DataModels;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.DataModels.Adapters.EAMS;
 using System.Linq.Expressions;
-using static PubSub.EamsGisAdapter.UpdateGISDeviceStatus;
-using Braroro.Elvovia.TC.Libs.DataModels.TrafficEvents;
 
 namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
 {

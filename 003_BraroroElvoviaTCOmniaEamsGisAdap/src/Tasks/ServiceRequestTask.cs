@@ -58,11 +58,10 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Tasks
                 var data = serviceRequestCache.GetAllServiceRequests();
                 foreach (var serviceRequest in data)
                 {
-                    // This loop runs once per configured queue, and each pass hands the whole
-                    // queue setting to Send rather than queueName.
+                    // Each configured queue gets the request once.
                     foreach (var queueName in config.ServiceRequestQueue)
                     {
-                        if (messageBroker.Send(config.ServiceRequestQueue, serviceRequest))
+                        if (messageBroker.Send(queueName, serviceRequest))
                         {
                             Logger.Info("serviceRequest sent succesfully");
                         }

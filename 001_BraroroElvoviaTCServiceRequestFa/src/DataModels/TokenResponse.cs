@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter.DataModels
+{
+    /// <summary>
+    /// JSON answer of the OAuth2 token endpoint.
+    /// </summary>
+    public class TokenResponse
+    {
+        [JsonProperty("access_token")]
+        public string AccessToken { get; set; }
+    }
+}

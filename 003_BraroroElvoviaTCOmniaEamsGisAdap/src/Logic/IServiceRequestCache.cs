@@ -1,0 +1,16 @@
+using Braroro.Elvovia.TC.Libs.DataModels;
+using System.Collections.Generic;
+
+namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
+{
+    /// <summary>
+    /// Service requests of the current window, at most one per device, until Clear.
+    /// </summary>
+    public interface IServiceRequestCache
+    {
+        void SetServiceRequest(ServiceRequestEAMS sr);
+        void SetServiceRequests(IEnumerable<ServiceRequestEAMS> SRs);
+        void Clear();
+        IEnumerable<ServiceRequestEAMS> GetAllServiceRequests();
+    }
+}
