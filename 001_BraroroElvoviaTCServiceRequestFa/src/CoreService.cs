@@ -49,6 +49,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
         private readonly IOAuth restOAuth2;
         private readonly IMapperResolver mapper;
         private XmlSerializerNamespaces esbNameSpace;
+        private string refreshToken;
 
         public CoreService(
             IAdapterConfig config,
@@ -210,10 +211,9 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
 
             try
             {
-                // The request is posted to ServiceRequestCreateEndpoint, because
-                // CreateEAMSRequestAsync always targets the create endpoint. No authentication
-                // data is placed in this header.
-                var httpRequest = await CreateEAMSRequestAsync(requestContent);
+                // The request is posted to ServiceRequestReadEndpoint. No authentication data is
+                // placed in this header.
+                var httpRequest = await CreateEAMSRequestAsync(requestContent, config.ServiceRequestReadEndpoint);
                 if (httpRequest == null)
                 {
                     return null;
@@ -282,7 +282,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
                 serviceRequestModel.ServiceRequestGroupID = Guid.NewGuid();
                 serviceRequestModel.ObjectID = asset.Id;
                 serviceRequestModel.ObjectTypeID = (int)asset.Type;
-                serviceRequestModel.ObjectAlarmInstanceID = alarm.Id;
+                serviceRequestModel.ObjectAlarmInstanceID = alarm?.Id;
 
                 // The SR already exists externally at this point, so a failed insert leaves no
                 // local record. A later alarm will not be caught by the duplicate check.
@@ -415,7 +415,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
             };
         }
 
-        private async Task<HttpRequestMessage> CreateEAMSRequestAsync(string message)
+        private async Task<HttpRequestMessage> CreateEAMSRequestAsync(string message, string endpoint = null)
         {
             try
             {
@@ -427,7 +427,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
                     Logger.Warn("Failed to retrieve access token.");
                     return null;
                 }
-                var httpRequest = new HttpRequestMessage(HttpMethod.Post, config.ServiceRequestCreateEndpoint);
+                var httpRequest = new HttpRequestMessage(HttpMethod.Post, endpoint ?? config.ServiceRequestCreateEndpoint);
                 httpRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
                 httpRequest.Headers.Add("maxauth", config.MaxAuth);
                 httpRequest.Headers.Add("X-IBM-Client-Id", AuthConfig.IBMClientId);
@@ -462,9 +462,8 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
                 {
                     Logger.Warn("Access token expired or invalid. Attempting to refresh the token.");
 
-                    // The value passed as the refresh token is the refresh URL from configuration,
-                    // not a token obtained from the earlier authorization flow.
-                    var newAccessToken = await RefreshAccessTokenAsync(AuthConfig.RefreshTokenUrl);
+                    // The refresh token is the one obtained from the earlier authorization flow.
+                    var newAccessToken = await RefreshAccessTokenAsync(refreshToken);
 
                     if (string.IsNullOrEmpty(newAccessToken))
                     {
@@ -582,8 +581,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
                 tokenResponse.EnsureSuccessStatusCode();
 
                 var accessToken = JsonConvert.DeserializeObject<TokenResponse>(jsonResponse);
-                // Parsed as JSON here, whereas RefreshAccessTokenAsync parses its token response
-                // with the XML serializer.
+                refreshToken = accessToken?.RefreshToken;
                 return accessToken?.AccessToken;
             }
             catch (HttpRequestException httpEx)
@@ -640,7 +638,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
                 response.EnsureSuccessStatusCode();
 
                 var responseBody = await response.Content.ReadAsStringAsync();
-                var tokenResponse = serializer.Deserialize<TokenResponse>(responseBody);
+                var tokenResponse = JsonConvert.DeserializeObject<TokenResponse>(responseBody);
                 return tokenResponse?.AccessToken;
             }
             catch (Exception ex)

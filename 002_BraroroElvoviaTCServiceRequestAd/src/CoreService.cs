@@ -118,11 +118,11 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
                     {
                         // Only one open request per device is allowed. Any row whose status is not
                         // CLOSED blocks a new ticket, so a repeated NEW message for the same
-                        // device creates nothing.
+                        // device creates nothing; CLOSED and other statuses go on to the branch below.
                         ServiceRequestModel srModel = serviceRequestAgent.SelectWhere($"StatusID != 'CLOSED' AND ObjectID = {serviceRequest.DeviceId}").FirstOrDefault();
 
-                        // Check if Service Request is active for current device
-                        if (srModel != null)
+                        // Check if Service Request is active for current device; it blocks NEW only
+                        if (srModel != null && serviceRequest.ServiceRequestStatus == "NEW")
                         {
                             // Service Request already active, exit.
                             Logger.Debug($"SR already active for Asset Type={serviceRequest.Type} with Id={serviceRequest.DeviceId}");

@@ -154,7 +154,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
                     foreach (var asset in omniaAssets) // loop OMNIA asset
                     {
                         
-                        var hasChanges = true;
+                        var hasChanges = false;
 
                         // O1.2	All Assets in Omnia -> RejoneGis
                         (GISLinkStatus itemGisStatus, List<string> issues, Feature gisMatch) = businessLogic.SearchForGISMatch(gisAssets, asset);

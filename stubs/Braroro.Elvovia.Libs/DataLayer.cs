@@ -103,7 +103,7 @@ namespace Braroro.Elvovia.TC.Libs.DataLayer.ServiceRequest
             return connection.Execute(
                 "UPDATE ServiceRequest SET ObjectID = @ObjectID, ObjectTypeID = @ObjectTypeID, ObjectAlarmInstanceID = @ObjectAlarmInstanceID, " +
                 "IncidentID = @IncidentId, StatusID = @Status, AssetNumber = @AssetNumber, ExternalDefectCategory = @ExternalDefectCategory, " +
-                "StatusDate = @StatusDate, ReportDate = @ReportDate WHERE ServiceRequestGroupID = @ServiceRequestGroupID", model) > 0;
+                "StatusDate = @StatusDate, ReportDate = @ReportDate WHERE ServiceRequestGroupID = @ServiceRequestGroupID COLLATE NOCASE", model) > 0;
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Braroro.Elvovia.Libs.DependencyInjection
             services.AddSingleton<IAlarmAgent, AlarmAgent>();
             services.AddSingleton<IEAMSAgent, EAMSAgent>();
             services.AddSingleton<IStatusMap, StatusMap>();
-            services.AddSingleton<IMessageBroker>(new FolderMessageBroker(configuration["MessageBroker:Folder"] ?? "broker"));
+            services.AddSingleton<IMessageBroker>(_ => new FolderMessageBroker(configuration["MessageBroker:Folder"] ?? "broker"));
             OnInitialize();
         }
 

@@ -72,7 +72,7 @@ INSERT INTO Asset (Id, Uid, Type, SystemUid, Code, Description, DeviceType, Exte
 (106, 'c0a80101-0000-4000-8000-000000000106', 'DetectionUnit', '7f1c2d3e-0000-4000-8000-00000000aaaa', 'DU-106', 'Detector East 2', 'Iteris', 'e1000000-0000-4000-8000-000000000106', '2026-07-01 08:00:00', NULL,
  '{"EAMS":"false","AssetTag":"TD-106"}'),
 (201, 'c0a80101-0000-4000-8000-000000000201', 'DetectionUnit', 'D55B96A5-A4D2-4337-BA46-4125BA49A11B', 'ARH-201', 'Plate camera West 1', 'ARH', 'e1000000-0000-4000-8000-000000000201', '2026-07-01 08:00:00', X'0101000000295C8FC2F5C8494014AE47E17A543940',
- '{"EAMS":"true","GlobalId":"{C-201}","AssetTag":"TC-201","HierarchyId":"HC-201","MXASSETNUM":"MC-201"}');
+ '{"EAMS":"true","GlobalId":"{C-201}","AssetTag":"TC-201","HierarchyId":"HC-201","MXASSETNUM":"MC-201","EAMS_STATUS":"LINKED"}');
 
 -- Cameras raising alarms for the fault adapter (301 with MXASSETNUM, 302 without).
 INSERT INTO Asset (Id, Uid, Type, SystemUid, Code, Description, DeviceType, ExternalKey, LastUpdate, Geometry, Parameters) VALUES

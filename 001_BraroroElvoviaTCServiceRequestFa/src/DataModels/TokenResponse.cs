@@ -9,5 +9,8 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter.DataModels
     {
         [JsonProperty("access_token")]
         public string AccessToken { get; set; }
+
+        [JsonProperty("refresh_token")]
+        public string RefreshToken { get; set; }
     }
 }
