@@ -124,3 +124,27 @@ namespace Braroro.Elvovia.Tests
         }
     }
 }
+
+namespace Braroro.Elvovia.Tests
+{
+    /// <summary>Captures what the programs log to the console while it lives.</summary>
+    public sealed class ConsoleLog : IDisposable
+    {
+        private readonly TextWriter original = Console.Out;
+        private readonly StringWriter writer = new StringWriter();
+        private readonly TextWriter synchronized;
+
+        public ConsoleLog()
+        {
+            synchronized = TextWriter.Synchronized(writer);
+            Console.SetOut(synchronized);
+        }
+
+        public string Text
+        {
+            get { lock (synchronized) return writer.ToString(); }
+        }
+
+        public void Dispose() => Console.SetOut(original);
+    }
+}
