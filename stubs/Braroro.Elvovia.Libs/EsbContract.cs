@@ -66,17 +66,16 @@ namespace Braroro.Elvovia.TC.Libs.DataModels.Adapters.ServiceRequest
         public ServiceRequestServiceRequestCore ServiceRequestCore { get; set; }
     }
 
-    public class CreateServiceRequestType
+    /// <summary>A request: header and body.</summary>
+    public abstract class ServiceRequestMessage
     {
         public EAI_HEADER eAI_Header { get; set; }
         public ServiceRequest eAI_Body { get; set; }
     }
 
-    public class ReadServiceRequestType
-    {
-        public EAI_HEADER eAI_Header { get; set; }
-        public ServiceRequest eAI_Body { get; set; }
-    }
+    public class CreateServiceRequestType : ServiceRequestMessage { }
+
+    public class ReadServiceRequestType : ServiceRequestMessage { }
 
     public class ReturnStatus
     {
@@ -89,15 +88,14 @@ namespace Braroro.Elvovia.TC.Libs.DataModels.Adapters.ServiceRequest
         public ReturnStatus returnStatus { get; set; }
     }
 
-    public class CreateServiceResponseType
+    /// <summary>A response: return status and body.</summary>
+    public abstract class ServiceResponseMessage
     {
         public EAI_STATUS eAI_STATUS { get; set; }
         public ServiceRequest eAI_BODY { get; set; }
     }
 
-    public class ReadServiceResponseType
-    {
-        public EAI_STATUS eAI_STATUS { get; set; }
-        public ServiceRequest eAI_BODY { get; set; }
-    }
+    public class CreateServiceResponseType : ServiceResponseMessage { }
+
+    public class ReadServiceResponseType : ServiceResponseMessage { }
 }
