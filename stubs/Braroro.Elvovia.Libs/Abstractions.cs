@@ -1,5 +1,5 @@
-// Stand-in for the maker's abstractions library: clock, uid generator, console logger, string
-// extensions and the object mapper.
+// Stand-in for the maker's abstractions and security libraries: clock, uid generator, console
+// logger, string extensions, the object mapper, and a crypter that hands values back unchanged.
 using System;
 using System.Collections.Generic;
 using System.Linq;
