@@ -6,7 +6,6 @@ using Braroro.Elvovia.TC.ServiceRequestAdapter;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Xunit;
 using EamsGisAdapter = Braroro.Elvovia.TC.Omnia.EamsGisAdapter;
 
@@ -52,10 +51,7 @@ namespace Braroro.Elvovia.Tests
         [Fact]
         public void WithoutQueuesTheBrokerIsDisabled()
         {
-            var folder = Directory.CreateTempSubdirectory("rmc-test-").FullName;
-            var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(Repo.Root, Repo.RequestAdapter, "appsettings.json")));
-            settings["ServiceRequestAdapter"].AsObject().Remove("IncomingUpdateQueues");
-            File.WriteAllText(Path.Combine(folder, "appsettings.json"), settings.ToJsonString());
+            var folder = Repo.SettingsWithout(Repo.RequestAdapter, "ServiceRequestAdapter", "IncomingUpdateQueues");
             using var log = new ConsoleLog();
 
             using var host = Start("--contentRoot", folder);

@@ -3,7 +3,6 @@ using System.Linq;
 using System.IO;
 using System.Net.Http;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using Xunit;
 using FaultAdapter = Braroro.Elvovia.TC.ServiceRequestFaultAdapter;
 using EamsGisAdapter = Braroro.Elvovia.TC.Omnia.EamsGisAdapter;
@@ -16,10 +15,7 @@ namespace Braroro.Elvovia.Tests
         [Fact]
         public void FaultAdapterWithAMissingDefaultFieldValueLogsItAndExits()
         {
-            var folder = Directory.CreateTempSubdirectory("rmc-test-").FullName;
-            var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(Repo.Root, Repo.FaultAdapter, "appsettings.json")));
-            settings["ServiceRequestFaultAdapter"]["DefaultFieldValues"].AsObject().Remove("MXASSETNUM");
-            File.WriteAllText(Path.Combine(folder, "appsettings.json"), settings.ToJsonString());
+            var folder = Repo.SettingsWithout(Repo.FaultAdapter, "ServiceRequestFaultAdapter:DefaultFieldValues", "MXASSETNUM");
             var output = Path.GetFileName(Path.GetDirectoryName(typeof(StartTests).Assembly.Location));
             var configuration = Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(typeof(StartTests).Assembly.Location)));
             var program = Path.Combine(Repo.Root, Repo.FaultAdapter, "bin", configuration, output, "Braroro.Elvovia.TC.ServiceRequestFaultAdapter.dll");

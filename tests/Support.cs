@@ -34,6 +34,16 @@ namespace Braroro.Elvovia.Tests
             return dir.FullName;
         }
 
+        /// <summary>A folder holding a part's shipped appsettings.json without one key of a section.</summary>
+        public static string SettingsWithout(string part, string section, string key)
+        {
+            var folder = Directory.CreateTempSubdirectory("rmc-test-").FullName;
+            var settings = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(Root, part, "appsettings.json")));
+            section.Split(':').Aggregate(settings, (node, name) => node[name]).AsObject().Remove(key);
+            File.WriteAllText(Path.Combine(folder, "appsettings.json"), settings.ToJsonString());
+            return folder;
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -101,12 +111,6 @@ namespace Braroro.Elvovia.Tests
         {
             using var connection = new SqliteConnection($"Data Source={Path.Combine(Folder, "rmc.db")}");
             return connection.Query<T>(sql, parameters).ToList();
-        }
-
-        public void Execute(string sql)
-        {
-            using var connection = new SqliteConnection($"Data Source={Path.Combine(Folder, "rmc.db")}");
-            connection.Execute(sql);
         }
 
         /// <summary>The bodies of the messages waiting in a queue of the broker folder.</summary>
