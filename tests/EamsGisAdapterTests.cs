@@ -29,6 +29,7 @@ namespace Braroro.Elvovia.Tests
                 "--RestServer:Port", port.ToString(), "--EAMSGISAdapter:TimerSettings:Delay", "01:00:00", "--ServiceRequest_EAMS:Enabled", "false",
                 "--EAMSGISAdapter:ResultRecordCount", "100", "--EAMSGISAdapter:EAMSGISEndPoints:offline:URL", "http://localhost:9/query");
             Client.BaseAddress = new Uri($"http://localhost:{port}/");
+            Repo.WaitForListener(port);
         }
 
         public void Dispose() => Host.Dispose();
@@ -199,15 +200,16 @@ namespace Braroro.Elvovia.Tests
         }
 
         [Fact]
-        public void AdapterClientGathersGisEndpointListsAndGetsNullWhenTheEsbRefusesACreate()
+        public void AdapterClientGathersGisEndpointListsAndCreatesAServiceRequest()
         {
             var client = fixture.Host.Get<IAdapterClient>();
 
-            Assert.Equal(2, client.GetCameras().Count);
+            Assert.Equal(new[] { "{C-201}", "{C-202}" }, client.GetCameras().Select(f => f.Attributes.GlobalId));
             Assert.Equal("{S-401}", client.GetDynamicMessageSigns().Single().Attributes.GlobalId);
             Assert.Equal(new[] { "{L-501}", "{L-502}" }, client.GetTrafficLightControllers().Select(f => f.Attributes.GlobalId));
-            // The request carries no maxauth or client id header, so the ESB answers 401.
-            Assert.Null(client.CreateServiceRequest(new ServiceRequestServiceRequestCore { ShortDescripton = "Camera offline" }));
+            var created = client.CreateServiceRequest(new ServiceRequestServiceRequestCore { ShortDescripton = "Camera offline" });
+            Assert.Equal("ESB00000000", created.eAI_STATUS.returnStatus.returnCode);
+            Assert.False(string.IsNullOrEmpty(created.eAI_BODY.ServiceRequestCore.IncidentId));
         }
     }
 }

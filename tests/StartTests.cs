@@ -47,6 +47,7 @@ namespace Braroro.Elvovia.Tests
             var port = Repo.FreePort();
             using var host = ProgramHost.Start(EamsGisAdapter.DependencyFactory.Instance, Repo.EamsGisAdapter, null,
                 "--RestServer:Port", port.ToString(), "--EAMSGISAdapter:TimerSettings:Delay", "01:00:00");
+            Repo.WaitForListener(port);
             using var client = new HttpClient();
             var columns = JsonDocument.Parse(client.GetStringAsync($"http://localhost:{port}/columns").Result).RootElement.GetProperty("columns");
 

@@ -63,6 +63,10 @@ namespace Braroro.Elvovia.Tests
                 Thread.Sleep(250);
             }
         }
+
+        /// <summary>Waits until a port accepts connections, as 003's web routes start in the background.</summary>
+        public static void WaitForListener(int port) =>
+            WaitFor(() => { try { using var tcp = new TcpClient("localhost", port); return true; } catch (SocketException) { return false; } });
     }
 
     /// <summary>The server stand-in on its shipped port, shared by every test.</summary>

@@ -122,11 +122,12 @@ namespace EsbGisServer
             return new { access_token = access, refresh_token = refresh, token_type = "Bearer", expires_in = 3600 };
         }
 
-        /// <summary>The configured maxauth and client id headers, and a Bearer token only if it was issued here.</summary>
+        /// <summary>Each of the maxauth and client id headers and the Bearer token, when sent, must be the configured or an issued one.</summary>
         private static bool Authorized(HttpRequest request, IConfiguration settings, ConcurrentDictionary<string, bool> accessTokens)
         {
             var authorization = request.Headers.Authorization.ToString();
-            return request.Headers["maxauth"] == settings["MaxAuth"] && request.Headers["X-IBM-Client-Id"] == settings["ClientId"] &&
+            bool Sent(string header, string expected) => !request.Headers.ContainsKey(header) || request.Headers[header] == expected;
+            return Sent("maxauth", settings["MaxAuth"]) && Sent("X-IBM-Client-Id", settings["ClientId"]) &&
                 (authorization == "" || (authorization.StartsWith("Bearer ") && accessTokens.ContainsKey(authorization.Substring(7))));
         }
 
