@@ -2,7 +2,10 @@ using Braroro.Elvovia.TC.Libs.DataLayer.Alarms;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.ServiceRequestFaultAdapter;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using Xunit;
 
 namespace Braroro.Elvovia.Tests
@@ -54,13 +57,36 @@ namespace Braroro.Elvovia.Tests
         }
 
         [Fact]
-        public void ValidateAlarmOfAnAlarmNotEligibleItselfStoresTheRequestWithoutAlarmInstance()
+        public void ValidateAlarmOfAnAlarmNotEligibleRaisesNothing()
         {
             using var host = Start();
 
-            Assert.True(host.Get<CoreService>().ValidateAlarm(CameraUid, 133594));
+            Assert.False(host.Get<CoreService>().ValidateAlarm(CameraUid, 133594));
 
-            Assert.Null(Stored(host, 301).Single().ObjectAlarmInstanceID);
+            Assert.Empty(Stored(host, 301));
+        }
+
+        [Fact]
+        public void ValidateAlarmSendsTheRequestAgainWithARefreshedTokenAfterA401()
+        {
+            // The ESB refuses the first token, then hands the request on to the server stand-in.
+            var tokens = new List<string>();
+            using var esb = new FakeEndpoint((request, body) =>
+            {
+                tokens.Add(request.Headers["Authorization"]);
+                if (tokens.Count == 1) return (401, "");
+                var forward = new HttpRequestMessage(HttpMethod.Post, "http://localhost:5080/esb/servicerequest/create") { Content = new StringContent(body, Encoding.UTF8, "application/xml") };
+                foreach (var name in new[] { "Authorization", "maxauth", "X-IBM-Client-Id" }) forward.Headers.TryAddWithoutValidation(name, request.Headers[name]);
+                var response = new HttpClient().Send(forward);
+                return ((int)response.StatusCode, response.Content.ReadAsStringAsync().Result);
+            });
+            using var host = ProgramHost.Start(DependencyFactory.Instance, Repo.FaultAdapter, null, "--ServiceRequestFaultAdapter:ServiceRequestCreateEndpoint", esb.Url);
+
+            Assert.True(host.Get<CoreService>().ValidateAlarm(CameraUid, 133592));
+
+            Assert.Equal(2, tokens.Count);
+            Assert.NotEqual(tokens[0], tokens[1]);
+            Assert.True(int.Parse(Stored(host, 301).Single().IncidentID) > 0);
         }
 
         [Fact]

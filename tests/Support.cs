@@ -135,6 +135,34 @@ namespace Braroro.Elvovia.Tests
 
 namespace Braroro.Elvovia.Tests
 {
+    /// <summary>An HTTP endpoint on a free port that answers each request, given with its body, with the handler's status and body.</summary>
+    public sealed class FakeEndpoint : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+
+        public string Url { get; } = $"http://localhost:{Repo.FreePort()}/";
+
+        public FakeEndpoint(Func<HttpListenerRequest, string, (int Status, string Body)> answer)
+        {
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    var (status, body) = answer(context.Request, new StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.StatusCode = status;
+                    context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes(body));
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose() => listener.Close();
+    }
+
     /// <summary>Captures what the programs log to the console while it lives.</summary>
     public sealed class ConsoleLog : IDisposable
     {

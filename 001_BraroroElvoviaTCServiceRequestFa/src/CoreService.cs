@@ -139,10 +139,13 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
             Asset associatedAsset = statusMap.Asset.Get(associatedAssetId.ToLower());  // Asset id are stored in Redis in lower case
             if (associatedAsset != null)
             {
-                // May return null when the alarm is not eligible; the null still flows into
-                // ManageServiceRequestAsync, where ForgeServiceRequestCore falls back to default
-                // code, description and current time.
+                // Returns null when the alarm is not eligible, and then no SR is raised.
                 var alarm = GetAlarmFromDB((AssetType)associatedAsset.Type, alarmId);
+                if (alarm == null)
+                {
+                    Logger.Debug($"Alarm {alarmId} of Asset type {associatedAsset.Type} with Id={associatedAsset.Id} is not eligible for an SR, moving to next alarm");
+                    return result;
+                }
 
                 // check if an SR already exists to avoid duplicates
                 var findOpenSr = serviceRequestAgent.SelectWhere($"StatusID != 'CLOSED' " +  // Status different then "CLOSED"
@@ -471,11 +474,16 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
                         return null;
                     }
 
-                    // Update the request header with the new access token
-                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", newAccessToken);
+                    // A sent request can't be sent again: the retry is a copy with the new access token
+                    var retryRequest = new HttpRequestMessage(request.Method, request.RequestUri) { Content = new StringContent(message, Encoding.UTF8, "application/xml") };
+                    foreach (var header in request.Headers)
+                    {
+                        retryRequest.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                    retryRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", newAccessToken);
 
                     // Retry the request with the new token
-                    response = await httpClient.SendAsync(request);
+                    response = await httpClient.SendAsync(retryRequest);
                 }
 
                 // Ensure the response is successful
