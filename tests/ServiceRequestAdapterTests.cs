@@ -85,6 +85,22 @@ namespace Braroro.Elvovia.Tests
         }
 
         [Fact]
+        public void ClosedAndOtherStatusesPassOverTheClosedRequestsOfTheDevice()
+        {
+            using var host = Start();
+            host.Query<int>("INSERT INTO ServiceRequest (ServiceRequestGroupID, ObjectID, ObjectTypeID, IncidentID, StatusID, StatusDate) " +
+                "VALUES ('5a0f0b1e-0000-4000-8000-000000000003', 103, 1, '4001', 'CLOSED', '2026-06-01 09:00:00')");
+            string StatusOf(string incidentId) => Stored(host, 103).Single(r => r.IncidentId == incidentId).Status;
+
+            Send(host, 103, "INPROG");
+            Repo.WaitFor(() => StatusOf("5001") == "INPROG");
+            Send(host, 103, "CLOSED");
+            Repo.WaitFor(() => StatusOf("5001") == "CLOSED");
+
+            Assert.Equal(new System.DateTime(2026, 6, 1, 9, 0, 0), Stored(host, 103).Single(r => r.IncidentId == "4001").StatusDate);
+        }
+
+        [Fact]
         public void AnotherStatusUpdatesTheStoredRequestAsDoTheDeleteAndUpdateMethods()
         {
             using var host = Start();

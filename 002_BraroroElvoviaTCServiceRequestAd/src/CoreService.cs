@@ -574,8 +574,8 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
         public bool DeleteServiceRequest(int AssetId)
         {
 
-            // taken SR object from db 
-            ServiceRequestModel srObj = serviceRequestAgent.SelectWhere($"ObjectID = {AssetId}").FirstOrDefault();
+            // taken the active SR object from db 
+            ServiceRequestModel srObj = serviceRequestAgent.SelectWhere($"StatusID != 'CLOSED' AND ObjectID = {AssetId}").FirstOrDefault();
             if (srObj != null)
             {
                 // Update the obj 
@@ -608,8 +608,8 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
         public bool UpdateServiceRequest(int AssetId, string Status)
         {
 
-            // taken SR object from db 
-            ServiceRequestModel srObj = serviceRequestAgent.SelectWhere($"ObjectID = {AssetId}").FirstOrDefault();
+            // taken the active SR object from db 
+            ServiceRequestModel srObj = serviceRequestAgent.SelectWhere($"StatusID != 'CLOSED' AND ObjectID = {AssetId}").FirstOrDefault();
             if (srObj != null)
             {
                 // Update the obj 
