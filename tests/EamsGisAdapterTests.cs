@@ -22,17 +22,31 @@ namespace Braroro.Elvovia.Tests
         public ProgramHost Host { get; }
         public HttpClient Client { get; } = new HttpClient();
 
+        /// <summary>GIS answers beside the stand-in's layers: a feature without geometry, an error and a page that is no JSON.</summary>
+        private readonly FakeEndpoint gis = new FakeEndpoint((request, body) => (200, request.Url.AbsolutePath switch
+        {
+            "/nogeometry" => "{\"features\":[{\"attributes\":{\"GLOBALID\":\"{G-109}\",\"DESCRIPTION\":\"Detector without position\"}}]}",
+            "/error" => "{\"error\":{\"code\":498,\"message\":\"Invalid token.\"}}",
+            _ => "<html>Service unavailable</html>"
+        }));
+
         public EamsGisAdapterFixture()
         {
             var port = Repo.FreePort();
             Host = ProgramHost.Start(DependencyFactory.Instance, Repo.EamsGisAdapter, null,
                 "--RestServer:Port", port.ToString(), "--EAMSGISAdapter:TimerSettings:Delay", "01:00:00", "--ServiceRequest_EAMS:Enabled", "false",
-                "--EAMSGISAdapter:ResultRecordCount", "100", "--EAMSGISAdapter:EAMSGISEndPoints:offline:URL", "http://localhost:9/query");
+                "--EAMSGISAdapter:ResultRecordCount", "100", "--EAMSGISAdapter:EAMSGISEndPoints:offline:URL", "http://localhost:9/query",
+                "--EAMSGISAdapter:EAMSGISEndPoints:noGeometry:URL", gis.Url + "nogeometry", "--EAMSGISAdapter:EAMSGISEndPoints:gisError:URL", gis.Url + "error",
+                "--EAMSGISAdapter:CameraEndpoints:1", gis.Url + "page", "--EAMSGISAdapter:CameraEndpoints:2", gis.Url + "error");
             Client.BaseAddress = new Uri($"http://localhost:{port}/");
             Repo.WaitForListener(port);
         }
 
-        public void Dispose() => Host.Dispose();
+        public void Dispose()
+        {
+            Host.Dispose();
+            gis.Dispose();
+        }
     }
 
     [Collection("system")]
@@ -42,8 +56,8 @@ namespace Braroro.Elvovia.Tests
 
         public EamsGisAdapterTests(EamsGisAdapterFixture fixture) => this.fixture = fixture;
 
-        private static ProgramHost StartAligning(string folder = null) => ProgramHost.Start(DependencyFactory.Instance, Repo.EamsGisAdapter, folder,
-            "--RestServer:Port", Repo.FreePort().ToString(), "--EAMSGISAdapter:TimerSettings:Delay", "00:00:00", "--ServiceRequest_EAMS:Enabled", "false");
+        private static ProgramHost StartAligning(string folder = null, params string[] args) => ProgramHost.Start(DependencyFactory.Instance, Repo.EamsGisAdapter, folder,
+            new[] { "--RestServer:Port", Repo.FreePort().ToString(), "--EAMSGISAdapter:TimerSettings:Delay", "00:00:00", "--ServiceRequest_EAMS:Enabled", "false" }.Concat(args).ToArray());
 
         private static void WaitForSummaries(ProgramHost host)
         {
@@ -114,6 +128,47 @@ namespace Braroro.Elvovia.Tests
         }
 
         [Fact]
+        public void AlignmentKeepsTheGlobalIdOfAnAssetLinkedToAFeatureWithoutOneAndGoesOnWithoutGeometryOrAfterAFailure()
+        {
+            // Detector 101 links by its tag to a feature with an empty GlobalId; a GIS-only detector has no geometry; the camera feature has no attributes.
+            using var gis = new FakeEndpoint((request, body) => (200, request.Url.AbsolutePath == "/detectors"
+                ? "{\"features\":[{\"attributes\":{\"GLOBALID\":\"\",\"ASSET_TAG\":\"TD-101\",\"HIERARCHYID\":\"H-101\",\"MXASSETNUM\":\"M-101\"},\"geometry\":{\"x\":51.5301,\"y\":25.2901}}," +
+                  "{\"attributes\":{\"GLOBALID\":\"{G-109}\",\"ASSET_TAG\":\"TD-109\"}}]}"
+                : "{\"features\":[{\"geometry\":{\"x\":51.57,\"y\":25.33}}]}"));
+            using var log = new ConsoleLog();
+            using var host = StartAligning(null, "--EAMSGISAdapter:EAMSGISEndPoints:trafficDetectors:URL", gis.Url + "detectors",
+                "--EAMSGISAdapter:EAMSGISEndPoints:trafficCameras:URL", gis.Url + "cameras");
+            host.Get<RmcDatabase>().Open().Dispose();
+
+            Repo.WaitFor(() => log.Text.Contains("Data alignment of trafficCameras failed") && host.Query<int>("SELECT count(*) FROM EamsGisAlignmentStatus").Single() == 1);
+
+            Assert.Equal(("trafficDetectors", 1, 1), host.Query<(string, int, int)>("SELECT DeviceType, Linked, GisOnly FROM EamsGisAlignmentStatus").Single());
+            var linked = host.Queue("AssetManager.Requests").Select(r => r.GetProperty("Content").GetProperty("Assets")[0]).Single(a => a.GetProperty("Id").GetInt32() == 101);
+            Assert.Contains(linked.GetProperty("Parameters").EnumerateArray(), p => p.GetProperty("Key").GetString() == "GlobalId" && p.GetProperty("Value").GetString() == "{G-101}");
+        }
+
+        [Fact]
+        public void ServiceRequestTaskKeepsARequestItCouldNotSendForTheNextTick()
+        {
+            // A file where the queue's folder goes makes the broker's send fail.
+            var folder = Directory.CreateTempSubdirectory("rmc-test-").FullName;
+            var blocked = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "broker")).FullName, "Q.One");
+            File.WriteAllText(blocked, "");
+            using var host = ProgramHost.Start(DependencyFactory.Instance, Repo.EamsGisAdapter, folder,
+                "--RestServer:Port", Repo.FreePort().ToString(), "--EAMSGISAdapter:TimerSettings:Delay", "01:00:00", "--ServiceRequest_EAMS:Timer:Delay", "00:00:00",
+                "--ServiceRequest_EAMS:Timer:Interval", "00:00:01", "--ServiceRequest_EAMS:ServiceRequestQueue:0", "Q.One");
+            var cache = host.Get<IServiceRequestCache>();
+            cache.SetServiceRequest(new ServiceRequestEAMS { DeviceId = 101, ServiceRequestStatus = "NEW" });
+
+            System.Threading.Thread.Sleep(2500);
+            Assert.Single(cache.GetAllServiceRequests());
+            File.Delete(blocked);
+
+            Repo.WaitFor(() => !cache.GetAllServiceRequests().Any(), 20);
+            Assert.Equal(101, host.Queue("Q.One").Single().GetProperty("DeviceId").GetInt32());
+        }
+
+        [Fact]
         public void ServiceRequestTaskSendsNothingWhenNotEnabled()
         {
             using var host = ProgramHost.Start(DependencyFactory.Instance, Repo.EamsGisAdapter, null,
@@ -176,14 +231,24 @@ namespace Braroro.Elvovia.Tests
         }
 
         [Fact]
-        public void ListAnswers422ForAnUnknownAssetTypeOrAnUnreachableGis()
+        public void ListAnswers422ForAnUnknownAssetTypeOrAnUnreachableOrErrorAnsweringGis()
         {
-            foreach (var assetType in new[] { "noSuchType", "offline" })
+            foreach (var assetType in new[] { "noSuchType", "offline", "gisError" })
             {
                 var response = fixture.Client.GetAsync($"list?assetType={assetType}").Result;
                 Assert.Equal((HttpStatusCode)422, response.StatusCode);
                 Assert.Contains("Error message", response.Content.ReadAsStringAsync().Result);
             }
+            Assert.Null(fixture.Host.Get<IBusinessLogic>().GetAssetsFromGIS("gisError").Result);
+        }
+
+        [Fact]
+        public void ListShowsAGisOnlyFeatureWithoutGeometryWithoutPosition()
+        {
+            var row = List("assetType=noGeometry").GetProperty("data").EnumerateArray().Single();
+
+            Assert.Equal(("gis", "{G-109}", "", ""), (row.GetProperty("gisMatch").GetString(), row.GetProperty("globalId").GetString(),
+                row.GetProperty("latitude").GetString(), row.GetProperty("longitude").GetString()));
         }
 
         [Fact]

@@ -40,7 +40,6 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
         private IOAuth oGIS;
         private IOAuth oEAMS;
         private XmlSerializerNamespaces esbNameSpace;
-        private Stopwatch assetAlignStopWatch;
 
         public CoreService(IEamsGisAdapterConfiguration config, IServiceRequestAgent serviceRequestAgent, IEAMSAgent EAMSAgent, IOAuthFactory oAuthFactory, IBusinessLogic businessLogic, IServiceRequestCache serviceRequestCache)
         {
@@ -97,7 +96,14 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
                     {
                         Task.Run(() =>
                         {
-                            AlignAssets(assetType.Key);
+                            try
+                            {
+                                AlignAssets(assetType.Key);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error($"Data alignment of {assetType.Key} failed", ex);
+                            }
                         });
                     }
                 }
@@ -115,10 +121,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
         /// </summary>
         private void AlignAssets(string assetType)
         {
-            if (assetAlignStopWatch == null)
-            {
-                assetAlignStopWatch = new Stopwatch();
-            }
+            // One stopwatch per run, as the runs of several asset types overlap.
+            var assetAlignStopWatch = new Stopwatch();
 
             Logger.Info($"Starting data alignment for Asset Type={assetType} ...");
             assetAlignStopWatch.Restart();
@@ -137,9 +141,9 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
             else
             {
                 int totalOmniaAssets;
-                // Only assets whose "EAMS" parameter is present and converts to true are checked.
-                // Convert.ToBoolean throws on a value it cannot read as a boolean, such as "yes".
-                var omniaAssets = businessLogic.GetAssetsFromOmnia(assetType, out totalOmniaAssets).Where(r => r.GetParameter("EAMS") != null)?.Where(r => Convert.ToBoolean(r.GetParameter("EAMS"))).ToList();
+                // Only assets whose "EAMS" parameter is present and reads as true are checked; a
+                // value that is no boolean, such as "yes", counts as false.
+                var omniaAssets = businessLogic.GetAssetsFromOmnia(assetType, out totalOmniaAssets).Where(r => r.GetParameter("EAMS") != null)?.Where(r => bool.TryParse(r.GetParameter("EAMS"), out var eams) && eams).ToList();
 
                 // When no Omnia assets qualify, no rows are built, but the summary below is still
                 // inserted with zero counts.
@@ -258,7 +262,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
                             if (itemGisStatus == GISLinkStatus.Linked)
                             {
                                 //  - (i) if EAMS.GisGUID is filled → (r) update Omnia Parameter “GlobalId” if different from EAMS GlobalId
-                                if (gisMatch.Attributes.GlobalId != null || !string.IsNullOrWhiteSpace(gisMatch.Attributes.GlobalId))
+                                if (gisMatch.Attributes.GlobalId != null && !string.IsNullOrWhiteSpace(gisMatch.Attributes.GlobalId))
                                 {
                                     // Identifiers are compared trimmed and case-insensitively, so
                                     // a change in case or padding alone does not count as a
@@ -391,8 +395,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
                             hierarchyId = item.Attributes.HIERARCHYID ?? "",
                             mxassetNum = item.Attributes.Mxassetnum ?? "",
                             rmcGuid = item.Attributes.RMC_GUID ?? "",
-                            latitude = item.Geometry.y.ToString(),
-                            longitude = item.Geometry.x.ToString(),
+                            latitude = $"{item.Geometry?.y}",
+                            longitude = $"{item.Geometry?.x}",
                             status = item.Attributes.MxStatus ?? "",
                             lastUpdate = (item.Attributes.LAST_UPDATE_DATE != null && item.Attributes.LAST_UPDATE_DATE != "") ? DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(item.Attributes.LAST_UPDATE_DATE)).UtcDateTime.ToLocalTime() : (DateTime?)null
                         });

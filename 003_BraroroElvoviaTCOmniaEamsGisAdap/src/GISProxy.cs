@@ -32,8 +32,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
 
         protected override async Task ExecuteAsync(CancellationToken cancellationToken)
         {
-            // StartAsync returns once the host is listening; the built host is not kept, so
-            // nothing here stops it.
+            // RunAsync keeps the host listening until the service stops, then stops and disposes it.
             await new WebHostBuilder()
                 .UseKestrel()
                 .ConfigureKestrel(
@@ -73,7 +72,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter
                 })
                 .UseStartup<WebServerStartup>()
                 .Build()
-                .StartAsync();
+                .RunAsync(cancellationToken);
         }
     }
 }

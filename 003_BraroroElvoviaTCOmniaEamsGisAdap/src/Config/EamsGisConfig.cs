@@ -92,18 +92,14 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Config
     {
         public bool UseGzipAutomaticDecompression { get; set; }
 
-        public string BaseAddress { get => ""; set => BaseAddress = value; }
+        public string BaseAddress { get; set; } = "";
 
-        public int Timeout { get => 100; set => Timeout = value; }
+        public int Timeout { get; set; } = 100;
         public bool BypassHttps => false;
-        public bool UseHttps { get => false; set => UseHttps = value; }
-        public string SecurityCertificationPath { get => ""; set => SecurityCertificationPath = value; }
+        public bool UseHttps { get; set; }
+        public string SecurityCertificationPath { get; set; } = "";
 
-        public string SecurityCertificationPassword
-        {
-            get => "";
-            set => SecurityCertificationPassword = value;
-        }
+        public string SecurityCertificationPassword { get; set; } = "";
     }
     
     /// <summary>

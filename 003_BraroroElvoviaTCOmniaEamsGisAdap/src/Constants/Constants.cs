@@ -38,9 +38,9 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Constants
         /// </summary>
         public class ServiceRequestStatus
         {
-            public const string ACKNLGD = "ID";
-            public const string ALREDO = "UserName";
-            public const string APPRCAN = "AccountTypeId";
+            public const string ACKNLGD = "ACKNLGD";
+            public const string ALREDO = "ALREDO";
+            public const string APPRCAN = "APPRCAN";
             public const string ASSIGNED = "ASSIGNED";
             public const string AUTHORIZED = "AUTHORIZED";
             public const string CANCELLED = "CANCELLED";

@@ -46,7 +46,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
             this.statusMap = statusMap ?? throw new ArgumentNullException(nameof(statusMap));
             this.messageBroker = messageBroker ?? throw new ArgumentNullException(nameof(messageBroker));
             oGIS = oAuthFactory.GetOAuth(config.OAuth2_GIS);
-            this._factory = new EAMSComparersFactory();
+            this._factory = _factory;
             _comparer = _factory.GetObjectsComparer<Feature>() ?? throw new ArgumentNullException(nameof(messageBroker));
             this.EAMSAgent = EAMSAgent ?? throw new ArgumentNullException(nameof(EAMSAgent));
         }
@@ -113,6 +113,12 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                     Logger.Warn($"Error deserializing message from GIS.", ex);
                     return null;
                 }
+                // An error answer, such as {"error":{...}} or null, holds no features list.
+                if (gisCollection?.Features == null)
+                {
+                    Logger.Warn("Error getting assets from GIS. The answer holds no features.");
+                    return null;
+                }
                 // Features from every page are added to one list, so the list may hold duplicates
                 // if the server's paging is not stable.
                 features.AddRange(gisCollection.Features);
@@ -172,9 +178,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                     omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(x => x.SystemUid?.ToUpperInvariant() == "369AADA2-806C-4567-A949-A7EE6987074F" ||
                      x.SystemUid?.ToUpperInvariant() == "D55B96A5-A4D2-4337-BA46-4125BA49A11B").ToList();
                     omniaAssetsCount += omniaAssets.Count();
-                    // Convert.ToBoolean throws on a parameter value it cannot parse, such as
-                    // "yes", and that failure escapes this method.
-                    omniaAssets = omniaAssets.Where(r => r.GetParameter("EAMS") != null)?.Where(r => Convert.ToBoolean(r.GetParameter("EAMS")))?.ToList();
+                    // A parameter value that is no boolean, such as "yes", counts as false.
+                    omniaAssets = omniaAssets.Where(r => r.GetParameter("EAMS") != null)?.Where(r => bool.TryParse(r.GetParameter("EAMS"), out var eams) && eams)?.ToList();
                     Logger.Info($"Retrived data {omniaAssets.Count()} with asset type trafficCameras and with omniaAssetType DetectionUnit ");
                 }
                 else if (assetType == "trafficDetectors" && item == "DetectionUnit")
@@ -182,7 +187,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                     omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(x => x.SystemUid?.ToUpperInvariant() != "369AADA2-806C-4567-A949-A7EE6987074F" &&
                     x.SystemUid?.ToUpperInvariant() != "D55B96A5-A4D2-4337-BA46-4125BA49A11B").ToList();
                     omniaAssetsCount += omniaAssets.Count();
-                    omniaAssets = omniaAssets.Where(r => r.GetParameter("EAMS") != null)?.Where(r => Convert.ToBoolean(r.GetParameter("EAMS")))?.ToList();
+                    omniaAssets = omniaAssets.Where(r => r.GetParameter("EAMS") != null)?.Where(r => bool.TryParse(r.GetParameter("EAMS"), out var eams) && eams)?.ToList();
                     Logger.Info($"Retrived data {omniaAssets.Count()} with asset type trafficDetectors and with omniaAssetType DetectionUnit");
                 }
                 else
@@ -192,7 +197,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                     // This branch queries the status map a second time instead of filtering the
                     // list it already counted, so the count and the filtered list come from
                     // separate reads.
-                    omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(r => r.GetParameter("EAMS") != null)?.Where(r => Convert.ToBoolean(r.GetParameter("EAMS")))?.ToList();
+                    omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(r => r.GetParameter("EAMS") != null)?.Where(r => bool.TryParse(r.GetParameter("EAMS"), out var eams) && eams)?.ToList();
                 }
                 if (omniaAssets != null)
                 {

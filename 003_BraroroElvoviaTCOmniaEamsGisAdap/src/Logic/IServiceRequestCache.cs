@@ -11,6 +11,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
         void SetServiceRequest(ServiceRequestEAMS sr);
         void SetServiceRequests(IEnumerable<ServiceRequestEAMS> SRs);
         void Clear();
+        void Remove(IEnumerable<ServiceRequestEAMS> SRs);
         IEnumerable<ServiceRequestEAMS> GetAllServiceRequests();
     }
 }

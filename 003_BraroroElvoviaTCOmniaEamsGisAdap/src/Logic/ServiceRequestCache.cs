@@ -32,14 +32,18 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
 
         public void SetServiceRequest(ServiceRequestEAMS sr)
         {
-            // Check if there's already an EAMSServiceRequest with the same DeviceId in the current use case
-            if (ServiceRequestsInCurrentWindow.Any(r => r.DeviceId == sr.DeviceId))
+            // The check and the enqueue are one step, so two threads can't both add a device.
+            lock (ServiceRequestsInCurrentWindow)
             {
-                // If it exists, ignore it and exit the function
-                return;
-            }
+                // Check if there's already an EAMSServiceRequest with the same DeviceId in the current use case
+                if (ServiceRequestsInCurrentWindow.Any(r => r.DeviceId == sr.DeviceId))
+                {
+                    // If it exists, ignore it and exit the function
+                    return;
+                }
 
-            ServiceRequestsInCurrentWindow.Enqueue(sr);
+                ServiceRequestsInCurrentWindow.Enqueue(sr);
+            }
         }
 
         public void SetServiceRequests(IEnumerable<ServiceRequestEAMS> SRs)
@@ -56,6 +60,17 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
         {
             // Starts a new window, so a device that was filtered before can be queued again.
             ServiceRequestsInCurrentWindow.Clear();
+        }
+
+        public void Remove(IEnumerable<ServiceRequestEAMS> SRs)
+        {
+            // Only the given requests leave the window; requests cached since they were read stay.
+            lock (ServiceRequestsInCurrentWindow)
+            {
+                var kept = ServiceRequestsInCurrentWindow.Except(SRs).ToList();
+                ServiceRequestsInCurrentWindow.Clear();
+                kept.ForEach(ServiceRequestsInCurrentWindow.Enqueue);
+            }
         }
 
         public IEnumerable<ServiceRequestEAMS> GetAllServiceRequests()

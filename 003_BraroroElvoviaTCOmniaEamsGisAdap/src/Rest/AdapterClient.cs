@@ -81,7 +81,20 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest
                 // does not drop the others.
                 if (!String.IsNullOrWhiteSpace(result))
                 {
-                    var json = JsonConvert.DeserializeObject<GisCollection>(result);
+                    GisCollection json = null;
+                    try
+                    {
+                        json = JsonConvert.DeserializeObject<GisCollection>(result);
+                    }
+                    catch (JsonException e)
+                    {
+                        Libs.Abstractions.Logging.Logger.Warn("Unreadable features from " + endpoint, e);
+                    }
+                    // Content that is no feature collection is skipped like a failed endpoint.
+                    if (json?.Features == null)
+                    {
+                        continue;
+                    }
                     // The server truncated this result; only a warning is logged and the partial
                     // features are still used.
                     if (json.ExceededTransferLimit)

@@ -4,6 +4,7 @@ using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Config;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,8 +13,8 @@ using Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic;
 namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Tasks
 {
     /// <summary>
-    /// Timer task that forwards cached service requests to the configured queues and then empties
-    /// the cache.
+    /// Timer task that forwards cached service requests to the configured queues and then removes
+    /// the sent ones from the cache.
     /// </summary>
     public class ServiceRequestTask : HostedServiceBase
     {
@@ -56,8 +57,10 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Tasks
             try
             {
                 var data = serviceRequestCache.GetAllServiceRequests();
+                var sent = new List<ServiceRequestEAMS>();
                 foreach (var serviceRequest in data)
                 {
+                    var sentToAll = true;
                     // Each configured queue gets the request once.
                     foreach (var queueName in config.ServiceRequestQueue)
                     {
@@ -68,14 +71,19 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Tasks
                         else
                         {
                             Logger.Info("serviceRequest not send. Saving for future store.");
+                            sentToAll = false;
                         }
+                    }
+                    if (sentToAll)
+                    {
+                        sent.Add(serviceRequest);
                     }
                 }
 
-                // The cache is cleared after the loop whatever Send returned, so requests whose
-                // send failed are dropped too.
-                Logger.Info($"{data.Count()} Service Requests Flushed.");
-                serviceRequestCache.Clear();
+                // Only the requests sent to every queue leave the cache: one whose send failed stays
+                // for the next tick, as does one cached while this flush ran.
+                Logger.Info($"{sent.Count} Service Requests Flushed.");
+                serviceRequestCache.Remove(sent);
             }
             catch (Exception ex)
             {

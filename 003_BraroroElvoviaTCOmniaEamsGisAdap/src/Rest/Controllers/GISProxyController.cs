@@ -161,8 +161,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest.Controllers
                         hierarchyId = asset.Attributes.HIERARCHYID ?? "",
                         mxassetNum = asset.Attributes.Mxassetnum ?? "",
                         rmcGuid = asset.Attributes.RMC_GUID ?? "",
-                        latitude = asset.Geometry.y.ToString(),
-                        longitude = asset.Geometry.x.ToString(),
+                        latitude = $"{asset.Geometry?.y}",
+                        longitude = $"{asset.Geometry?.x}",
                         lastUpdate = (asset.Attributes.LAST_UPDATE_DATE != null && asset.Attributes.LAST_UPDATE_DATE != "") ?
                             DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(asset.Attributes.LAST_UPDATE_DATE)).UtcDateTime.ToLocalTime() : (DateTime?)null,
                         status = asset.Attributes.MxStatus ?? "",
