@@ -262,6 +262,9 @@ namespace Braroro.Elvovia.Tests
             Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(1609459200000).UtcDateTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"),
                 attributes.GetProperty("INSTALLATIONDATE").GetString());
             Assert.Equal(HttpStatusCode.NoContent, fixture.Client.GetAsync("detail?assetType=trafficCameras&id=" + Uri.EscapeDataString("{C-999}")).Result.StatusCode);
+            var withoutGeometry = fixture.Client.GetAsync("detail?assetType=noGeometry&id=" + Uri.EscapeDataString("{G-109}")).Result;
+            Assert.Equal(HttpStatusCode.OK, withoutGeometry.StatusCode);
+            Assert.Contains("Detector without position", withoutGeometry.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]

@@ -289,9 +289,12 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
             {
                 // Coordinates are cut, not rounded, to 13 decimals. For example, 55.12345678901239
                 // becomes 55.1234567890123. The string uses the current culture's decimal
-                // separator.
-                item.Attributes.Geometry_X = Math.Round(Convert.ToDouble(item.Geometry.x), 13, MidpointRounding.ToZero).ToString();
-                item.Attributes.Geometry_Y = Math.Round(Convert.ToDouble(item.Geometry.y), 13, MidpointRounding.ToZero).ToString();
+                // separator. A feature without geometry has no coordinates.
+                if (item.Geometry != null)
+                {
+                    item.Attributes.Geometry_X = Math.Round(Convert.ToDouble(item.Geometry.x), 13, MidpointRounding.ToZero).ToString();
+                    item.Attributes.Geometry_Y = Math.Round(Convert.ToDouble(item.Geometry.y), 13, MidpointRounding.ToZero).ToString();
+                }
 
                 // GIS dates arrive as Unix epoch milliseconds and are replaced with local-time
                 // text. Unparseable values become an empty string.
