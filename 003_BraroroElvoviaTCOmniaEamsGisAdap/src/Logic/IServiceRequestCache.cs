@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
 {
     /// <summary>
-    /// Service requests of the current window, at most one per device, until Clear.
+    /// Service requests of the current window, at most one per device, until Clear or Remove takes it out.
     /// </summary>
     public interface IServiceRequestCache
     {

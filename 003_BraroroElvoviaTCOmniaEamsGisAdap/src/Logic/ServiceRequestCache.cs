@@ -12,7 +12,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
 {
     /// <summary>
     /// Holds the service requests of the current window, at most one per DeviceId. The first
-    /// request for a device is kept and later ones are dropped until Clear is called.
+    /// request for a device is kept and later ones are dropped until Clear or Remove takes it out.
     /// </summary>
     public class ServiceRequestCache : IServiceRequestCache
     {
