@@ -23,9 +23,9 @@ namespace Braroro.Elvovia.Tests
     public static class Repo
     {
         public static readonly string Root = FindRoot();
-        public const string FaultAdapter = "001_BraroroElvoviaTCServiceRequestFa";
-        public const string RequestAdapter = "002_BraroroElvoviaTCServiceRequestAd";
-        public const string EamsGisAdapter = "003_BraroroElvoviaTCOmniaEamsGisAdap";
+        public const string FaultAdapter = "Braroro.Elvovia.TC.ServiceRequestFaultAdapter";
+        public const string RequestAdapter = "Braroro.Elvovia.TC.ServiceRequestAdapter";
+        public const string EamsGisAdapter = "Braroro.Elvovia.TC.Omnia.EamsGisAdapter";
 
         private static string FindRoot()
         {
