@@ -294,9 +294,9 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
 
             // Types are tried in config order, and the first type holding a matching MXASSETNUM
             // parameter wins.
-            foreach (string ariticleNumber in config.SupportedOmniaAssetTypes)
+            foreach (string assetType in config.SupportedOmniaAssetTypes)
             {
-                var assetCurrentObj = statusMap.Asset.GetAll(ariticleNumber, "Type")
+                var assetCurrentObj = statusMap.Asset.GetAll(assetType, "Type")
                                            .Where(x => x.Parameters.Any(p => p.Key.Equals("MXASSETNUM")
                                             && p.Value.Equals(data.AssetNumber)))
                                            .FirstOrDefault();
@@ -413,7 +413,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
             request.AddHeader("maxauth", config.MaxAuth);
             request.AddHeader("X-IBM-Client-Id", config.IBMClientId);
 
-            ReadServiceRequestType readReqTypeBj = new ReadServiceRequestType()
+            ReadServiceRequestType readReqTypeObj = new ReadServiceRequestType()
             {
                 eAI_Header = new EAI_HEADER
                 {
@@ -429,7 +429,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
             };
             // The body carries only the client channel and the incident id. The header is smaller
             // than the one built for creation.
-            request.AddDataContent("application/xml", xmlSerializer.Serialize(readReqTypeBj, Encoding.UTF8, esbNameSpace));
+            request.AddDataContent("application/xml", xmlSerializer.Serialize(readReqTypeObj, Encoding.UTF8, esbNameSpace));
 
             try
             {

@@ -103,15 +103,14 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Config
     }
     
     /// <summary>
-    /// Empty subclasses that only bind OAuthConfig to a section. Note OauthConfig2 is the GIS one
-    /// and OauthConfig1 is the EAMS one.
+    /// Empty subclasses that only bind OAuthConfig to a section.
     /// </summary>
     [ConfigSectionAttribute("OAuth2_GIS")]
-    public class OauthConfig2 : OAuthConfig
+    public class GisOAuthConfig : OAuthConfig
     {
     }
     [ConfigSectionAttribute("OAuth2_EAMS")]
-    public class OauthConfig1 : OAuthConfig
+    public class EamsOAuthConfig : OAuthConfig
     {
     }
 }

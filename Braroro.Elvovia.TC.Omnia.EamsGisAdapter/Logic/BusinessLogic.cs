@@ -162,7 +162,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
         /// </summary>
         public List<Asset> GetAssetsFromOmnia(string assetType, out int omniaAssetsCount)
         {
-            List<Asset> gisAssets = new List<Asset>();
+            List<Asset> relatedAssets = new List<Asset>();
 
             List<Asset> omniaAssets = new List<Asset>();
             omniaAssetsCount = 0;
@@ -201,11 +201,11 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                 }
                 if (omniaAssets != null)
                 {
-                    gisAssets.AddRange(omniaAssets);
+                    relatedAssets.AddRange(omniaAssets);
                 }
             };
-            Logger.Info($"Retrived results count with asset type {assetType} : {gisAssets.Count()} ");
-            return gisAssets;
+            Logger.Info($"Retrived results count with asset type {assetType} : {relatedAssets.Count()} ");
+            return relatedAssets;
         }
 
         /// <summary>
@@ -558,10 +558,9 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
         }
 
         /// <summary>
-        /// The first parameter is the candidate feature, not a list, and it is not read. Only the
-        /// registry GlobalId decides the result.
+        /// The candidate feature is not read. Only the registry GlobalId decides the result.
         /// </summary>
-        private GISLinkStatus CheckNoAssetInGISAndFoundedGlobalId(Feature gisAssets, Asset omniaAsset, List<string> issues, GISLinkStatus matchStatus)
+        private GISLinkStatus CheckNoAssetInGISAndFoundedGlobalId(Feature matchingDevice, Asset omniaAsset, List<string> issues, GISLinkStatus matchStatus)
         {
             if (omniaAsset.GetParameter("GlobalId") != null)
             {

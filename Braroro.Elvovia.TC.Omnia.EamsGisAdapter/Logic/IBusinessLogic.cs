@@ -15,7 +15,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
 {
     /// <summary>
     /// Fetches assets from GIS and Omnia and links them. SearchForGISMatch returns the link status
-    /// together with the matched GIS ids and the chosen feature.
+    /// together with the issues found and the chosen feature.
     /// </summary>
     public interface IBusinessLogic
     {
@@ -30,7 +30,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
 
         List<EamsGisAssetIncidentIdModel> GetAssetSRIncidentId();
 
-        (GISLinkStatus linkStatus, List<string> gisMatch, Feature gisAsset) SearchForGISMatch(List<DataModels.Feature> gisAssets, Asset omniaAsset);
+        (GISLinkStatus linkStatus, List<string> issues, Feature gisAsset) SearchForGISMatch(List<DataModels.Feature> gisAssets, Asset omniaAsset);
         void UpdateOmniaAsset(Asset asset);
     }
 }

@@ -99,7 +99,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest.Controllers
                 foreach (var asset in omnia)
                 {
                     // find in GIS
-                    var (status, source, gisAsset) = businessLogic.SearchForGISMatch(gis, asset);
+                    var (status, issues, gisAsset) = businessLogic.SearchForGISMatch(gis, asset);
 
                     double? lat;
                     double? lon;                   
