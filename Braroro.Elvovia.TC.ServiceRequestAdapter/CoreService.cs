@@ -50,7 +50,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
             IOAuth oEAMS,
             IStatusMap statusMap)
         {
-            this.serviceRequestAgent = serviceRequestAgent ?? throw new ArgumentNullException(nameof(serviceRequestAgent)); ;
+            this.serviceRequestAgent = serviceRequestAgent ?? throw new ArgumentNullException(nameof(serviceRequestAgent));
             this.config = config ?? throw new ArgumentNullException(nameof(config));
             this.mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
             this.oEAMS = oEAMS ?? throw new ArgumentNullException(nameof(oEAMS));
@@ -135,7 +135,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
                             // the id, the object is null, the first dereference below throws, and
                             // the outer catch logs it.
                             Asset assetCurrentObj = statusMap.Asset.GetAll(serviceRequest.Type, "Type")
-                                               .Where(x => x.Id == Convert.ToInt32(serviceRequest.DeviceId))
+                                               .Where(x => x.Id == serviceRequest.DeviceId)
                                                .FirstOrDefault();
 
 
@@ -247,7 +247,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
                             else if (serviceRequest.ServiceRequestStatus != null && serviceRequest.ServiceRequestStatus == "CLOSED")
                             {
                                 // Delete sr activ
-                                bool deleteSRresult = DeleteServiceRequest(assetCurrentObj.Id);
+                                DeleteServiceRequest(assetCurrentObj.Id);
                                 // The boolean result is not checked here; DeleteServiceRequest
                                 // logs its own outcome.
                                 Logger.Info($"✔️ Delete SR in omnia db  done");
@@ -256,7 +256,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
                             else
                             {
                                 // update sr activ
-                                bool deleteSRresult = UpdateServiceRequest(assetCurrentObj.Id, serviceRequest.ServiceRequestStatus);
+                                UpdateServiceRequest(assetCurrentObj.Id, serviceRequest.ServiceRequestStatus);
 
                                 Logger.Info($"✔️ Update SR in omnia db  done");
 
@@ -436,8 +436,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
                 // Any send, read or deserialize failure is turned into null, which callers treat
                 // as "details unavailable".
                 HttpResponseMessage response = request.SendRequest(config.Timeout, config.BypassHttps).Result;
-                ReadServiceResponseType res = xmlSerializer.Deserialize<ReadServiceResponseType>(response.Content.ReadAsStringAsync().Result);
-                return res;
+                return xmlSerializer.Deserialize<ReadServiceResponseType>(response.Content.ReadAsStringAsync().Result);
             }
             catch (Exception ex)
             {
@@ -584,8 +583,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
                 srObj.StatusDate = Clock.Now.ToLocalTime();
 
                 // Update db
-                bool updResult = serviceRequestAgent.Update(srObj);
-                if (updResult)
+                if (serviceRequestAgent.Update(srObj))
                 {
                     Logger.Info($"✔️ SR deleted successfully asset id {AssetId} - IncidentId {srObj.IncidentId}");
                     return true;
@@ -617,8 +615,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestAdapter
                 srObj.StatusDate = Clock.Now.ToLocalTime();
 
                 // Update db
-                bool updResult = serviceRequestAgent.Update(srObj);
-                if (updResult)
+                if (serviceRequestAgent.Update(srObj))
                 {
                     Logger.Info($"✔️ SR deleted successfully asset id {AssetId} - IncidentId {srObj.IncidentId}");
                     return true;

@@ -140,7 +140,7 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
             if (associatedAsset != null)
             {
                 // Returns null when the alarm is not eligible, and then no SR is raised.
-                var alarm = GetAlarmFromDB((AssetType)associatedAsset.Type, alarmId);
+                var alarm = GetAlarmFromDB(associatedAsset.Type, alarmId);
                 if (alarm == null)
                 {
                     Logger.Debug($"Alarm {alarmId} of Asset type {associatedAsset.Type} with Id={associatedAsset.Id} is not eligible for an SR, moving to next alarm");

@@ -105,8 +105,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                 {
                     // The response is cleaned before it is deserialized so that table-qualified
                     // attribute names land on the plain GisCollection properties.
-                    string cleaerGisObjJson = CleanJsonPrefixes(restResultString);
-                    gisCollection = jsonSerializer.Deserialize<GisCollection>(cleaerGisObjJson);
+                    gisCollection = jsonSerializer.Deserialize<GisCollection>(CleanJsonPrefixes(restResultString));
                 }
                 catch (Exception ex)
                 {
@@ -150,8 +149,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
         public string CleanJsonPrefixes(string json)
         {
             string pattern = @"DO_ROADS\.(Structures|CCTV_Camera)\.";
-            string cleanJson = Regex.Replace(json, pattern, "");
-            return cleanJson;
+            return Regex.Replace(json, pattern, "");
         }
 
         /// <summary>
@@ -273,8 +271,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
             GisCollection gisCollection;
             try
             {
-                string cleaerGisObjJson = CleanJsonPrefixes(restResultString);
-                gisCollection = jsonSerializer.Deserialize<GisCollection>(cleaerGisObjJson);
+                gisCollection = jsonSerializer.Deserialize<GisCollection>(CleanJsonPrefixes(restResultString));
             }
             catch (Exception ex)
             {
@@ -292,8 +289,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                 // separator. A feature without geometry has no coordinates.
                 if (item.Geometry != null)
                 {
-                    item.Attributes.Geometry_X = Math.Round(Convert.ToDouble(item.Geometry.x), 13, MidpointRounding.ToZero).ToString();
-                    item.Attributes.Geometry_Y = Math.Round(Convert.ToDouble(item.Geometry.y), 13, MidpointRounding.ToZero).ToString();
+                    item.Attributes.Geometry_X = Math.Round(item.Geometry.x, 13, MidpointRounding.ToZero).ToString();
+                    item.Attributes.Geometry_Y = Math.Round(item.Geometry.y, 13, MidpointRounding.ToZero).ToString();
                 }
 
                 // GIS dates arrive as Unix epoch milliseconds and are replaced with local-time

@@ -56,7 +56,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest
             }
             catch (Exception e)
             {
-                Libs.Abstractions.Logging.Logger.Error("Error on requesting data from " + endpoint, e);
+                Logger.Error("Error on requesting data from " + endpoint, e);
             }
 
             return res;
@@ -88,7 +88,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest
                     }
                     catch (JsonException e)
                     {
-                        Libs.Abstractions.Logging.Logger.Warn("Unreadable features from " + endpoint, e);
+                        Logger.Warn("Unreadable features from " + endpoint, e);
                     }
                     // Content that is no feature collection is skipped like a failed endpoint.
                     if (json?.Features == null)
@@ -99,7 +99,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest
                     // features are still used.
                     if (json.ExceededTransferLimit)
                     {
-                        Libs.Abstractions.Logging.Logger.Warn("ExceededTransferLimit for this endpoint: " + endpoint);
+                        Logger.Warn("ExceededTransferLimit for this endpoint: " + endpoint);
                     }
 
                     features.AddRange(json.Features);

@@ -25,8 +25,7 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Rest.Controllers
         /// </summary>
         private readonly IBusinessLogic businessLogic;
 
-        private int
-            omniaAssetsCount;
+        private int omniaAssetsCount;
 
         /// <summary>
         /// constructor with BusinessLogic param
