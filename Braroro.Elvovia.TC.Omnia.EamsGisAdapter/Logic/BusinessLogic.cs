@@ -22,6 +22,7 @@ using System.Net;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.DataLayer.EAMS;
 using ObjectsComparer;
+using static Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Constants.Constants;
 
 namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
 {
@@ -173,8 +174,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                 // case-insensitive because the value is upper-cased first.
                 if (assetType == "trafficCameras" && item == "DetectionUnit")
                 {
-                    omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(x => x.SystemUid?.ToUpperInvariant() == "369AADA2-806C-4567-A949-A7EE6987074F" ||
-                     x.SystemUid?.ToUpperInvariant() == "D55B96A5-A4D2-4337-BA46-4125BA49A11B").ToList();
+                    omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(x => x.SystemUid?.ToUpperInvariant() == SubSystems.Tattile ||
+                     x.SystemUid?.ToUpperInvariant() == SubSystems.ARH).ToList();
                     omniaAssetsCount += omniaAssets.Count();
                     // A parameter value that is no boolean, such as "yes", counts as false.
                     omniaAssets = omniaAssets.Where(r => r.GetParameter("EAMS") != null)?.Where(r => bool.TryParse(r.GetParameter("EAMS"), out var eams) && eams)?.ToList();
@@ -182,8 +183,8 @@ namespace Braroro.Elvovia.TC.Omnia.EamsGisAdapter.Logic
                 }
                 else if (assetType == "trafficDetectors" && item == "DetectionUnit")
                 {
-                    omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(x => x.SystemUid?.ToUpperInvariant() != "369AADA2-806C-4567-A949-A7EE6987074F" &&
-                    x.SystemUid?.ToUpperInvariant() != "D55B96A5-A4D2-4337-BA46-4125BA49A11B").ToList();
+                    omniaAssets = statusMap.Asset.GetAll(item, "Type").Where(x => x.SystemUid?.ToUpperInvariant() != SubSystems.Tattile &&
+                    x.SystemUid?.ToUpperInvariant() != SubSystems.ARH).ToList();
                     omniaAssetsCount += omniaAssets.Count();
                     omniaAssets = omniaAssets.Where(r => r.GetParameter("EAMS") != null)?.Where(r => bool.TryParse(r.GetParameter("EAMS"), out var eams) && eams)?.ToList();
                     Logger.Info($"Retrived data {omniaAssets.Count()} with asset type trafficDetectors and with omniaAssetType DetectionUnit");
