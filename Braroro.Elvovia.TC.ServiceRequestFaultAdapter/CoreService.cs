@@ -35,9 +35,6 @@ namespace Braroro.Elvovia.TC.ServiceRequestFaultAdapter
     /// <summary>Worker Service Implementation</summary>
     public class CoreService : HostedServiceBase
     {
-        /// <summary>
-        /// Comments go on the least obvious points first.
-        /// </summary>
         private static readonly object lockMessage = new object();
         private readonly IAdapterConfig config;
         private readonly IServiceRequestAgent serviceRequestAgent;
